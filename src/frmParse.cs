@@ -1306,21 +1306,20 @@ namespace ParseXML
                     if (!System.IO.Directory.Exists(folderCovert))
                         System.IO.Directory.CreateDirectory(folderCovert);
 
-                    // The counter is incremented before use, so names go file_kiem_tra_<date>.xls,
+                    // The counter is incremented before use, so names go file_kiem_tra_<date>.xlsx,
                     // then (2), (3), and so on.
                     var count = 1;
-                    var filePath = String.Format("{0}\\file_kiem_tra_{1}.xls", folderCovert, DateTime.Now.ToString("dd_MM_yyyy"));
+                    var filePath = String.Format("{0}\\file_kiem_tra_{1}.xlsx", folderCovert, DateTime.Now.ToString("dd_MM_yyyy"));
                     while (File.Exists(filePath))
                     {
                         count = count + 1;
-                        filePath = String.Format("{0}\\file_kiem_tra_{1}({2}).xls", folderCovert, DateTime.Now.ToString("dd_MM_yyyy"), count);
+                        filePath = String.Format("{0}\\file_kiem_tra_{1}({2}).xlsx", folderCovert, DateTime.Now.ToString("dd_MM_yyyy"), count);
                     }
 
                     // A save failure is swallowed, and the success prompt below still appears.
                     try
                     {
-                        // ClosedXML picks the format from its own writer, whatever the extension
-                        // is.
+                        // ClosedXML writes only the .xlsx format and refuses an .xls name.
                         workbook.SaveAs(filePath);
                     }
                     catch (Exception ex)
