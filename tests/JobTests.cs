@@ -147,8 +147,8 @@ namespace ParseXML.Tests
         {
             var said = new List<string>();
             Assert.Null(Export("btnExportXML", Path.Combine(Exe, "KhongCo.xlsx"), said));
-            string upper = Path.ChangeExtension(Workbook(), ".XLSX");
-            File.Copy(Workbook(), upper);
+            string workbook = Workbook(), upper = Path.ChangeExtension(workbook, ".XLSX");
+            File.Copy(workbook, upper);
             Assert.Null(Export("btnExportXML", upper, said));
 
             Assert.Equal(new[] { "File không tồn tại trên máy tính.", "Định dạng file lỗi. Yêu cầu file excel (*.xls|*.xlsx) hoặc file xml (*.xml)." }, said);
