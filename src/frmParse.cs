@@ -1147,9 +1147,10 @@ namespace ParseXML
                                                 }
 
                                                 // đọc file thuốc
-                                                if (xmlDanhSachFile.Count > 1)
+                                                XmlNode fileHoSo = HsXmlNode.SelectSingleNode("/HOSO/FILEHOSO[LOAIHOSO='XML2']");
+                                                if (fileHoSo != null)
                                                 {
-                                                    fileTHXML = GetXmlNodeFromString("<FILEHOSO>" + xmlDanhSachFile[1].InnerXml + "</FILEHOSO>");
+                                                    fileTHXML = GetXmlNodeFromString("<FILEHOSO>" + fileHoSo.InnerXml + "</FILEHOSO>");
                                                     NoiDungTH = fileTHXML.SelectSingleNode("/FILEHOSO/NOIDUNGFILE");
                                                     if (NoiDungTH != null && NoiDungTH.HasChildNodes)
                                                     {
@@ -1178,9 +1179,10 @@ namespace ParseXML
                                                 }
 
                                                 // đọc file dvkt
-                                                if (xmlDanhSachFile.Count > 2)
+                                                fileHoSo = HsXmlNode.SelectSingleNode("/HOSO/FILEHOSO[LOAIHOSO='XML3']");
+                                                if (fileHoSo != null)
                                                 {
-                                                    fileTHXML = GetXmlNodeFromString("<FILEHOSO>" + xmlDanhSachFile[2].InnerXml + "</FILEHOSO>");
+                                                    fileTHXML = GetXmlNodeFromString("<FILEHOSO>" + fileHoSo.InnerXml + "</FILEHOSO>");
                                                     NoiDungTH = fileTHXML.SelectSingleNode("/FILEHOSO/NOIDUNGFILE");
                                                     if (NoiDungTH != null && NoiDungTH.HasChildNodes)
                                                     {
@@ -1209,9 +1211,10 @@ namespace ParseXML
                                                 }
 
                                                 // đọc file xnghiem
-                                                if (xmlDanhSachFile.Count > 3)
+                                                fileHoSo = HsXmlNode.SelectSingleNode("/HOSO/FILEHOSO[LOAIHOSO='XML4']");
+                                                if (fileHoSo != null)
                                                 {
-                                                    fileTHXML = GetXmlNodeFromString("<FILEHOSO>" + xmlDanhSachFile[3].InnerXml + "</FILEHOSO>");
+                                                    fileTHXML = GetXmlNodeFromString("<FILEHOSO>" + fileHoSo.InnerXml + "</FILEHOSO>");
                                                     NoiDungTH = fileTHXML.SelectSingleNode("/FILEHOSO/NOIDUNGFILE");
                                                     if (NoiDungTH != null && NoiDungTH.HasChildNodes)
                                                     {
@@ -1243,9 +1246,10 @@ namespace ParseXML
                                                 }
 
                                                 // đọc file diến biến
-                                                if (xmlDanhSachFile.Count > 4)
+                                                fileHoSo = HsXmlNode.SelectSingleNode("/HOSO/FILEHOSO[LOAIHOSO='XML5']");
+                                                if (fileHoSo != null)
                                                 {
-                                                    fileTHXML = GetXmlNodeFromString("<FILEHOSO>" + xmlDanhSachFile[4].InnerXml + "</FILEHOSO>");
+                                                    fileTHXML = GetXmlNodeFromString("<FILEHOSO>" + fileHoSo.InnerXml + "</FILEHOSO>");
                                                     NoiDungTH = fileTHXML.SelectSingleNode("/FILEHOSO/NOIDUNGFILE");
                                                     if (NoiDungTH != null && NoiDungTH.HasChildNodes)
                                                     {
@@ -1347,15 +1351,17 @@ namespace ParseXML
         }
 
         /// <summary>
-        /// This parses a fragment into a new document after removing a BOM-prefixed declaration and
-        /// a BOM-prefixed namespace pair. With the resolver set to null, no external DTDs or
+        /// This parses a fragment into a new document after removing a BOM-prefixed declaration, the
+        /// exporter's payload declaration and a BOM-prefixed namespace pair. With the resolver set to null, no external DTDs or
         /// entities are fetched. Malformed input throws XmlException.
         /// </summary>
         private XmlDocument GetXmlNodeFromString(string xmlData)
         {
-            // Only these exact BOM-prefixed strings are removed. Any other declaration text is
-            // left for LoadXml.
+            // Only these exact strings are removed: the BOM-prefixed ones, and the declaration that
+            // the exporter puts before each payload with "Xuất kèm 9234". Any other declaration text
+            // is left for LoadXml.
             xmlData = xmlData.Replace("\ufeff<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>", "");
+            xmlData = xmlData.Replace("<?xml version=\"1.0\" encoding=\"utf-8\" ?>", "");
             xmlData = xmlData.Replace("\ufeffxmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"", "");
             XmlDocument xmlDocs = new XmlDocument();
             xmlDocs.XmlResolver = null;
