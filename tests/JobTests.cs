@@ -21,8 +21,8 @@ namespace ParseXML.Tests
         static readonly string Today = DateTime.Now.ToString("yyyyMMdd");
         readonly frmParse form = new frmParse();
 
-        // The workbook of every test: two records, one TONGHOP row without MA_LK, and a column
-        // with an empty header.
+        // The workbook of every test: two records, the second without drugs, one TONGHOP row
+        // without MA_LK, and a column with an empty header.
         static readonly Dictionary<string, object[][]> Sheets = new Dictionary<string, object[][]>
         {
             ["TONGHOP"] = new[] {
@@ -33,8 +33,7 @@ namespace ParseXML.Tests
             ["CTTHUOC"] = new[] {
                 new object[] { "MA_LK", "TEN_THUOC", "SO_LUONG" },
                 new object[] { "LK01", "Paracetamol", 10 },
-                new object[] { "LK01", "Amoxicillin", 20 },
-                new object[] { "LK02", "Vitamin C", 5 } },
+                new object[] { "LK01", "Amoxicillin", 20 } },
             ["CTDV"] = new[] {
                 new object[] { "MA_LK", "TEN_DICH_VU" },
                 new object[] { "LK01", "Khám bệnh" },
@@ -92,7 +91,7 @@ namespace ParseXML.Tests
 
             XmlDocument inline = Load(folder, "tonghop/File56011.xml");
             Assert.Equal("2", inline.SelectSingleNode("//SOLUONGHOSO").InnerText);
-            Assert.Equal(new[] { "XML1 XML2 XML3 XML4 XML5", "XML1 XML2 XML3 XML4 XML5" }, Kinds(inline));
+            Assert.Equal(new[] { "XML1 XML2 XML3 XML4 XML5", "XML1 XML3 XML4 XML5" }, Kinds(inline));
             // The empty header's column is left out, and T_BHTT gets a decimal dot.
             Assert.Equal("LK01|Nguyễn Văn A|150000|1234.5", Values(inline.SelectSingleNode("//HOSO/FILEHOSO/NOIDUNGFILE/TONGHOP")));
 
@@ -103,7 +102,7 @@ namespace ParseXML.Tests
             Assert.Equal(2, checkout.SelectNodes("/CHECKOUT/THONGTINCHITIET/Bang_CTTHUOC/CTTHUOC").Count);
             Assert.Equal("Khám bệnh", checkout.SelectSingleNode("/CHECKOUT/THONGTINCHITIET/Bang_CTDV/CTDV/TEN_DICH_VU").InnerText);
             Assert.Equal(2, Load(folder, "9324/FileTongHop_9234_56011.xml").SelectNodes("/THONGTINCHITIET/TONGHOP").Count);
-            Assert.Equal("Paracetamol Amoxicillin Vitamin C", string.Join(" ", Load(folder, "9324/Filethuoc_9234_56011.xml").SelectNodes("//TEN_THUOC").Cast<XmlNode>().Select(n => n.InnerText)));
+            Assert.Equal("Paracetamol Amoxicillin", string.Join(" ", Load(folder, "9324/Filethuoc_9234_56011.xml").SelectNodes("//TEN_THUOC").Cast<XmlNode>().Select(n => n.InnerText)));
         }
 
         [Fact]
@@ -174,19 +173,25 @@ namespace ParseXML.Tests
         [Fact]
         public void Xml_to_excel_reads_the_base64_summary_back_into_a_workbook()
         {
-            string summary = Keep(Export("btnExportXML", Workbook()), "tonghop/File56011" + Today + ".xml");
-            var said = new List<string>();
-            string folder = Export("btnExportExcel", summary, said);
-
-            Assert.Equal(new[] { "Xuất file excel thành công. Mở thư mục chứa file ? " }, said);
-            using (var book = new XLWorkbook(Path.Combine(folder, "giai_xml", "file_kiem_tra_" + DateTime.Now.ToString("dd_MM_yyyy") + ".xlsx")))
+            // LK02 has no drugs, so its later detail files are found by their LOAIHOSO; with
+            // "Xuất kèm 9234" the payload declarations and CDATA markers must not come back.
+            foreach (bool with9234 in new[] { false, true })
             {
-                Assert.Equal(new[] { "TONGHOP", "CTTHUOC", "CTDV", "XNGHIEM", "DIENBIEN" }, book.Worksheets.Select(sheet => sheet.Name));
-                Assert.Equal(new[] { "MA_LK|HO_TEN|T_TONGCHI|T_BHTT", "LK01|Nguyễn Văn A|150000|1234.5", "LK02|Trần Thị B|200000|10" }, Rows(book.Worksheet("TONGHOP")));
-                Assert.Equal(new[] { "MA_LK|TEN_THUOC|SO_LUONG", "LK01|Paracetamol|10", "LK01|Amoxicillin|20", "LK02|Vitamin C|5" }, Rows(book.Worksheet("CTTHUOC")));
-                Assert.Equal(new[] { "MA_LK|TEN_DICH_VU", "LK01|Khám bệnh", "LK02|Xét nghiệm máu" }, Rows(book.Worksheet("CTDV")));
-                Assert.Equal(new[] { "MA_LK|MA_CHI_SO|GIA_TRI", "LK01|HGB|140", "LK02|WBC|7" }, Rows(book.Worksheet("XNGHIEM")));
-                Assert.Equal(new[] { "MA_LK|DIEN_BIEN", "LK01|Sốt nhẹ", "LK02|Ổn định" }, Rows(book.Worksheet("DIENBIEN")));
+                Find<CheckBox>("chk9234").Checked = with9234;
+                string summary = Keep(Export("btnExportXML", Workbook()), "tonghop/File56011" + Today + ".xml");
+                var said = new List<string>();
+                string folder = Export("btnExportExcel", summary, said);
+
+                Assert.Equal(new[] { "Xuất file excel thành công. Mở thư mục chứa file ? " }, said);
+                using (var book = new XLWorkbook(Path.Combine(folder, "giai_xml", "file_kiem_tra_" + DateTime.Now.ToString("dd_MM_yyyy") + ".xlsx")))
+                {
+                    Assert.Equal(new[] { "TONGHOP", "CTTHUOC", "CTDV", "XNGHIEM", "DIENBIEN" }, book.Worksheets.Select(sheet => sheet.Name));
+                    Assert.Equal(new[] { "MA_LK|HO_TEN|T_TONGCHI|T_BHTT", "LK01|Nguyễn Văn A|150000|1234.5", "LK02|Trần Thị B|200000|10" }, Rows(book.Worksheet("TONGHOP")));
+                    Assert.Equal(new[] { "MA_LK|TEN_THUOC|SO_LUONG", "LK01|Paracetamol|10", "LK01|Amoxicillin|20" }, Rows(book.Worksheet("CTTHUOC")));
+                    Assert.Equal(new[] { "MA_LK|TEN_DICH_VU", "LK01|Khám bệnh", "LK02|Xét nghiệm máu" }, Rows(book.Worksheet("CTDV")));
+                    Assert.Equal(new[] { "MA_LK|MA_CHI_SO|GIA_TRI", "LK01|HGB|140", "LK02|WBC|7" }, Rows(book.Worksheet("XNGHIEM")));
+                    Assert.Equal(new[] { "MA_LK|DIEN_BIEN", "LK01|Sốt nhẹ", "LK02|Ổn định" }, Rows(book.Worksheet("DIENBIEN")));
+                }
             }
         }
 
