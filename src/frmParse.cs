@@ -1352,8 +1352,8 @@ namespace ParseXML
 
         /// <summary>
         /// This parses a fragment into a new document after removing a BOM-prefixed declaration, the
-        /// exporter's payload declaration and a BOM-prefixed namespace pair. With the resolver set to null, no external DTDs or
-        /// entities are fetched. Malformed input throws XmlException.
+        /// exporter's payload declaration and a BOM-prefixed namespace pair. With the resolver set
+        /// to null, no external DTDs or entities are fetched. Malformed input throws XmlException.
         /// </summary>
         private XmlDocument GetXmlNodeFromString(string xmlData)
         {
