@@ -300,13 +300,10 @@ namespace ParseXML
                                                 {
                                                     string cellValue = dataRow[columnName].ToString();
                                                     // With chk9234 ticked, text columns listed in
-                                                    // TieuDeColumns are wrapped in CDATA markers.
-                                                    // CreateTextNode escapes those markers, so the
-                                                    // checkout file holds them as escaped text.
+                                                    // TieuDeColumns are written as CDATA sections.
+                                                    XmlCharacterData tongHop_ElementValue = xmlCheckout.CreateTextNode(cellValue);
                                                     if (index > -1 && chk9234.Checked)
-                                                        cellValue = String.Format("<![CDATA[{0}]]>", cellValue);
-
-                                                    XmlText tongHop_ElementValue = xmlCheckout.CreateTextNode(cellValue);
+                                                        tongHop_ElementValue = xmlCheckout.CreateCDataSection(cellValue);
                                                     tongHop_ElementName.AppendChild(tongHop_ElementValue);
                                                     // The 9234 copy always takes the raw cell value,
                                                     // with no CDATA wrapping.
@@ -358,10 +355,9 @@ namespace ParseXML
                                                             if (rowValue[columnName] != null && !String.IsNullOrEmpty(rowValue[columnName].ToString()))
                                                             {
                                                                 string cellValue = rowValue[columnName].ToString();
+                                                                XmlCharacterData thuoc_ElementValue = xmlCheckout.CreateTextNode(cellValue);
                                                                 if (index > -1 && chk9234.Checked)
-                                                                    cellValue = String.Format("<![CDATA[{0}]]>", cellValue);
-
-                                                                XmlText thuoc_ElementValue = xmlCheckout.CreateTextNode(cellValue);
+                                                                    thuoc_ElementValue = xmlCheckout.CreateCDataSection(cellValue);
                                                                 ct_ElementName.AppendChild(thuoc_ElementValue);
                                                                 XmlText thuoc_ElementValue9234 = xmlCTThuoc_9234.CreateTextNode(rowValue[columnName].ToString());
                                                                 ct_ElementName9234.AppendChild(thuoc_ElementValue9234);
@@ -410,10 +406,9 @@ namespace ParseXML
                                                             if (rowValue[columnName] != null && !String.IsNullOrEmpty(rowValue[columnName].ToString()))
                                                             {
                                                                 string cellValue = rowValue[columnName].ToString();
+                                                                XmlCharacterData DVKT_ElementValue = xmlCheckout.CreateTextNode(cellValue);
                                                                 if (index > -1 && chk9234.Checked)
-                                                                    cellValue = String.Format("<![CDATA[{0}]]>", cellValue);
-
-                                                                XmlText DVKT_ElementValue = xmlCheckout.CreateTextNode(cellValue);
+                                                                    DVKT_ElementValue = xmlCheckout.CreateCDataSection(cellValue);
                                                                 ct_ElementName.AppendChild(DVKT_ElementValue);
                                                                 XmlText DVKT_ElementValue9234 = xmlCTDV_9234.CreateTextNode(rowValue[columnName].ToString());
                                                                 ct_ElementName9234.AppendChild(DVKT_ElementValue9234);
@@ -496,8 +491,6 @@ namespace ParseXML
                                                     {
                                                         int index = Array.IndexOf(TieuDeColumns, columnName.Trim().ToUpper());
                                                         string cellValue = dataRow[columnName].ToString();
-                                                        if (index > -1 && chk9234.Checked)
-                                                            cellValue = !String.IsNullOrEmpty(cellValue) ? String.Format("<![CDATA[{0}]]>", cellValue) : "";
 
                                                         // For T_BHTT, T_BNTT and T_BNCCT, a decimal comma
                                                         // becomes a dot. For example, "1234,5" becomes
@@ -506,7 +499,9 @@ namespace ParseXML
                                                         if (columnName.Trim().ToUpper() == "T_BHTT" || columnName.Trim().ToUpper() == "T_BNTT" || columnName.Trim().ToUpper() == "T_BNCCT")
                                                             cellValue = cellValue.Replace(",", ".");
 
-                                                        XmlText tonghop_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                        XmlCharacterData tonghop_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                        if (index > -1 && chk9234.Checked && !String.IsNullOrEmpty(cellValue))
+                                                            tonghop_ElementValue = xmlTongHop.CreateCDataSection(cellValue);
                                                         tonghop_ElementName.AppendChild(tonghop_ElementValue);
                                                     }
                                                     tonghop.AppendChild(tonghop_ElementName);
@@ -522,12 +517,6 @@ namespace ParseXML
                                             // TONGHOP is renamed too. The XML reader undoes this
                                             // with the reverse Replace after decoding.
                                             str9234 = (chk9234.Checked ? "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" : "") + tonghop.OuterXml.Replace("TONGHOP", "TONG_HOP");
-                                            // CreateTextNode escaped the CDATA markers that were
-                                            // added as plain text. Turning &lt; and &gt; back into
-                                            // < and > restores real CDATA sections inside the
-                                            // encoded payload. It also unescapes any < or > that
-                                            // came from cell values.
-                                            str9234 = str9234.Replace("&lt;", "<").Replace("&gt;", ">");
                                             // The payload is Base64 of the UTF-8 bytes, so the
                                             // reader must decode with UTF-8. For example,
                                             // "<TONG_HOP>" becomes "PFRPTkdfSE9QPg==".
@@ -582,13 +571,13 @@ namespace ParseXML
                                                                 {
                                                                     int index = Array.IndexOf(TieuDeColumns, columnName.Trim().ToUpper());
                                                                     string cellValue = rowValue[columnName].ToString();
-                                                                    if (index > -1 && chk9234.Checked)
-                                                                        cellValue = !String.IsNullOrEmpty(cellValue) ? String.Format("<![CDATA[{0}]]>", cellValue) : "";
 
                                                                     if (columnName.Trim().ToUpper() == "T_BHTT" || columnName.Trim().ToUpper() == "T_BNTT" || columnName.Trim().ToUpper() == "T_BNCCT")
                                                                         cellValue = cellValue.Replace(",", ".");
 
-                                                                    XmlText ct_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                                    XmlCharacterData ct_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                                    if (index > -1 && chk9234.Checked && !String.IsNullOrEmpty(cellValue))
+                                                                        ct_ElementValue = xmlTongHop.CreateCDataSection(cellValue);
                                                                     ct_ElementName.AppendChild(ct_ElementValue);
                                                                 }
                                                                 CHI_TIET_THUOC.AppendChild(ct_ElementName);
@@ -603,7 +592,6 @@ namespace ParseXML
                                                         // its own Base64 payload. The same steps repeat for
                                                         // the XML3 to XML5 blocks.
                                                         str9234 = (chk9234.Checked ? "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" : "") + tonghop_.OuterXml;
-                                                        str9234 = str9234.Replace("&lt;", "<").Replace("&gt;", ">");
                                                         byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(str9234);
                                                         string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
                                                         XmlText tonghop_ElementValue9234 = xmlTongHop_9234.CreateTextNode(returnValue);
@@ -661,13 +649,13 @@ namespace ParseXML
                                                                 {
                                                                     int index = Array.IndexOf(TieuDeColumns, columnName.Trim().ToUpper());
                                                                     string cellValue = rowValue[columnName].ToString();
-                                                                    if (index > -1 && chk9234.Checked)
-                                                                        cellValue = !String.IsNullOrEmpty(cellValue) ? String.Format("<![CDATA[{0}]]>", cellValue) : "";
 
                                                                     if (columnName.Trim().ToUpper() == "T_BHTT" || columnName.Trim().ToUpper() == "T_BNTT" || columnName.Trim().ToUpper() == "T_BNCCT")
                                                                         cellValue = cellValue.Replace(",", ".");
 
-                                                                    XmlText ct_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                                    XmlCharacterData ct_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                                    if (index > -1 && chk9234.Checked && !String.IsNullOrEmpty(cellValue))
+                                                                        ct_ElementValue = xmlTongHop.CreateCDataSection(cellValue);
                                                                     ct_ElementName.AppendChild(ct_ElementValue);
                                                                 }
                                                                 CHI_TIET_DVKT.AppendChild(ct_ElementName);
@@ -678,7 +666,6 @@ namespace ParseXML
                                                     if (isOutputTongHop)
                                                     {
                                                         str9234 = (chk9234.Checked ? "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" : "") + tonghop_.OuterXml;
-                                                        str9234 = str9234.Replace("&lt;", "<").Replace("&gt;", ">");
                                                         byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(str9234);
                                                         string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
                                                         XmlText tonghop_ElementValue9234 = xmlTongHop_9234.CreateTextNode(returnValue);
@@ -740,13 +727,13 @@ namespace ParseXML
                                                                 {
                                                                     int index = Array.IndexOf(TieuDeColumns, columnName.Trim().ToUpper());
                                                                     string cellValue = rowValue[columnName].ToString();
-                                                                    if (index > -1 && chk9234.Checked)
-                                                                        cellValue = !String.IsNullOrEmpty(cellValue) ? String.Format("<![CDATA[{0}]]>", cellValue) : "";
 
                                                                     if (columnName.Trim().ToUpper() == "T_BHTT" || columnName.Trim().ToUpper() == "T_BNTT" || columnName.Trim().ToUpper() == "T_BNCCT")
                                                                         cellValue = cellValue.Replace(",", ".");
 
-                                                                    XmlText ct_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                                    XmlCharacterData ct_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                                    if (index > -1 && chk9234.Checked && !String.IsNullOrEmpty(cellValue))
+                                                                        ct_ElementValue = xmlTongHop.CreateCDataSection(cellValue);
                                                                     ct_ElementName.AppendChild(ct_ElementValue);
                                                                 }
                                                                 CHI_TIET_CLS.AppendChild(ct_ElementName);
@@ -757,7 +744,6 @@ namespace ParseXML
                                                     if (isOutputTongHop)
                                                     {
                                                         str9234 = (chk9234.Checked ? "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" : "") + tonghop_.OuterXml;
-                                                        str9234 = str9234.Replace("&lt;", "<").Replace("&gt;", ">");
                                                         byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(str9234);
                                                         string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
                                                         XmlText tonghop_ElementValue9234 = xmlTongHop_9234.CreateTextNode(returnValue);
@@ -817,13 +803,13 @@ namespace ParseXML
                                                                 {
                                                                     int index = Array.IndexOf(TieuDeColumns, columnName.Trim().ToUpper());
                                                                     string cellValue = rowValue[columnName].ToString();
-                                                                    if (index > -1 && chk9234.Checked)
-                                                                        cellValue = !String.IsNullOrEmpty(cellValue) ? String.Format("<![CDATA[{0}]]>", cellValue) : "";
 
                                                                     if (columnName.Trim().ToUpper() == "T_BHTT" || columnName.Trim().ToUpper() == "T_BNTT" || columnName.Trim().ToUpper() == "T_BNCCT")
                                                                         cellValue = cellValue.Replace(",", ".");
 
-                                                                    XmlText ct_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                                    XmlCharacterData ct_ElementValue = xmlTongHop.CreateTextNode(cellValue);
+                                                                    if (index > -1 && chk9234.Checked && !String.IsNullOrEmpty(cellValue))
+                                                                        ct_ElementValue = xmlTongHop.CreateCDataSection(cellValue);
                                                                     ct_ElementName.AppendChild(ct_ElementValue);
                                                                 }
                                                                 CHI_TIET_DIEN_BIEN_BENH.AppendChild(ct_ElementName);
@@ -834,7 +820,6 @@ namespace ParseXML
                                                     if (isOutputTongHop)
                                                     {
                                                         str9234 = (chk9234.Checked ? "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" : "") + tonghop_.OuterXml;
-                                                        str9234 = str9234.Replace("&lt;", "<").Replace("&gt;", ">");
                                                         byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(str9234);
                                                         string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
                                                         XmlText tonghop_ElementValue9234 = xmlTongHop_9234.CreateTextNode(returnValue);

@@ -41,7 +41,7 @@ namespace ParseXML.Tests
             ["XNGHIEM"] = new[] {
                 new object[] { "MA_LK", "MA_CHI_SO", "GIA_TRI" },
                 new object[] { "LK01", "HGB", 140 },
-                new object[] { "LK02", "WBC", 7 } },
+                new object[] { "LK02", "WBC", "<7" } },
             ["DIENBIEN"] = new[] {
                 new object[] { "MA_LK", "DIEN_BIEN" },
                 new object[] { "LK01", "Sốt nhẹ" },
@@ -121,9 +121,11 @@ namespace ParseXML.Tests
         [Fact]
         public void Ticking_9234_wraps_text_columns_in_cdata_inside_the_payload()
         {
-            Find<ComboBox>("cbType").SelectedIndex = 2;
             Find<CheckBox>("chk9234").Checked = true;
-            XmlNodeList payloads = Load(Export("btnExportXML", Workbook()), "tonghop/File56011" + Today + ".xml").SelectNodes("//HOSO[1]/FILEHOSO/NOIDUNGFILE");
+            string folder = Export("btnExportXML", Workbook());
+            XmlNodeList payloads = Load(folder, "tonghop/File56011" + Today + ".xml").SelectNodes("//HOSO[1]/FILEHOSO/NOIDUNGFILE");
+            Assert.Equal("Nguyễn Văn A", Load(folder, "checkout/LK01_Checkout.xml").SelectSingleNode("//HO_TEN").InnerText);
+            Assert.Equal("Nguyễn Văn A", Load(folder, "tonghop/File56011.xml").SelectSingleNode("//HO_TEN").InnerText);
 
             Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\" ?><TONG_HOP><MA_LK>LK01</MA_LK><HO_TEN><![CDATA[Nguyễn Văn A]]></HO_TEN><T_TONGCHI>150000</T_TONGCHI><T_BHTT>1234.5</T_BHTT></TONG_HOP>", Decode(payloads[0]));
             Assert.Contains("<TEN_THUOC><![CDATA[Paracetamol]]></TEN_THUOC><SO_LUONG>10</SO_LUONG>", Decode(payloads[1]));
@@ -189,7 +191,7 @@ namespace ParseXML.Tests
                     Assert.Equal(new[] { "MA_LK|HO_TEN|T_TONGCHI|T_BHTT", "LK01|Nguyễn Văn A|150000|1234.5", "LK02|Trần Thị B|200000|10" }, Rows(book.Worksheet("TONGHOP")));
                     Assert.Equal(new[] { "MA_LK|TEN_THUOC|SO_LUONG", "LK01|Paracetamol|10", "LK01|Amoxicillin|20" }, Rows(book.Worksheet("CTTHUOC")));
                     Assert.Equal(new[] { "MA_LK|TEN_DICH_VU", "LK01|Khám bệnh", "LK02|Xét nghiệm máu" }, Rows(book.Worksheet("CTDV")));
-                    Assert.Equal(new[] { "MA_LK|MA_CHI_SO|GIA_TRI", "LK01|HGB|140", "LK02|WBC|7" }, Rows(book.Worksheet("XNGHIEM")));
+                    Assert.Equal(new[] { "MA_LK|MA_CHI_SO|GIA_TRI", "LK01|HGB|140", "LK02|WBC|<7" }, Rows(book.Worksheet("XNGHIEM")));
                     Assert.Equal(new[] { "MA_LK|DIEN_BIEN", "LK01|Sốt nhẹ", "LK02|Ổn định" }, Rows(book.Worksheet("DIENBIEN")));
                 }
             }
