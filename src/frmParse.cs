@@ -843,14 +843,21 @@ namespace ParseXML
                                         root_4.AppendChild(XmlElementsDVKT9234);
                                 }
                                 else
-                                    dataRow["CT_Lỗi"] = "Mã liên kết không có giá trị";
+                                {
+                                    dataRowError["CT_Lỗi"] = "Mã liên kết không có giá trị";
+                                    dataRowError["error"] = 0;
+                                }
                             }
                             else
-                                dataRow["CT_Lỗi"] = "Không tìm thấy cột mã liên kết";
+                            {
+                                dataRowError["CT_Lỗi"] = "Không tìm thấy cột mã liên kết";
+                                dataRowError["error"] = 0;
+                            }
                         }
 
                         // dtError has one row per summary row. The DefaultView filter counts rows
-                        // whose error column equals 0, and that count is shown in the link text.
+                        // whose error column equals 0, as set above on each row given a message, and
+                        // that count is shown in the link text.
                         if (dtError.Rows.Count > 0)
                         {
                             System.Data.DataView dataView = dtError.DefaultView;

@@ -160,7 +160,7 @@ namespace ParseXML.Tests
         {
             Export("btnExportXML", Workbook());
             var link = Find<LinkLabel>("linkLabel1");
-            Assert.Equal("Có 0 hồ sơ cảnh báo", link.Text);
+            Assert.Equal("Có 1 hồ sơ cảnh báo", link.Text);
 
             DataGridView grid = null;
             Click(() => typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -169,7 +169,7 @@ namespace ParseXML.Tests
 
             Assert.Equal(new[] { "MA_LK", "HO_TEN", "T_TONGCHI", "T_BHTT", "Column1", "CT_Lỗi", "T_Thuoc_1", "T_Tongchi_1", "t_bntt_1", "t_bhtt_1", "error" },
                 grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
-            Assert.Equal(0, grid.Rows.Count);
+            Assert.Equal("Không mã|Mã liên kết không có giá trị", string.Join("|", grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["HO_TEN"].Value + "|" + r.Cells["CT_Lỗi"].Value)));
         }
 
         [Fact]
