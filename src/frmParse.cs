@@ -1049,10 +1049,10 @@ namespace ParseXML
                     string xmlData = string.Empty;
                     try
                     {
-                        // The file is read as UTF-16. The exact declaration and namespace strings
-                        // the writer emits are stripped so that the absolute XPath paths match
-                        // without namespaces.
-                        xmlData = System.IO.File.ReadAllText(fileName, System.Text.Encoding.Unicode);
+                        // The file is read as UTF-8 unless a byte-order mark says otherwise. The
+                        // exact declaration and namespace strings the writer emits are stripped
+                        // so that the absolute XPath paths match without namespaces.
+                        xmlData = System.IO.File.ReadAllText(fileName, System.Text.Encoding.UTF8);
                         xmlData = xmlData.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "");
                         xmlData = xmlData.Replace(" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", "");
                     }

@@ -206,7 +206,7 @@ namespace ParseXML.Tests
             using (var book = new XLWorkbook(Directory.GetFiles(Path.Combine(folder, "giai_xml")).Single()))
                 Assert.Equal(new[] { "MA_LK|HO_TEN|T_TONGCHI|T_BHTT", "LK01|Nguyễn Văn A|150000|1234.5", "LK02|Trần Thị B|200000|10" }, Rows(book.Worksheet("TONGHOP")));
 
-            File.WriteAllText(summary, File.ReadAllText(summary).Replace("<SOLUONGHOSO>2</SOLUONGHOSO>", ""), Encoding.UTF8);
+            File.WriteAllText(summary, File.ReadAllText(summary).Replace("<SOLUONGHOSO>2</SOLUONGHOSO>", ""), new UTF8Encoding(false));
             var said = new List<string>();
             Export("btnExportExcel", summary, said);
             Assert.Equal("Không đọc được dữ liệu số lượng hồ sơ", said[0]);
