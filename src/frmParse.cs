@@ -1312,7 +1312,7 @@ namespace ParseXML
                         filePath = String.Format("{0}\\file_kiem_tra_{1}({2}).xlsx", folderCovert, DateTime.Now.ToString("dd_MM_yyyy"), count);
                     }
 
-                    // A save failure is swallowed, and the success prompt below still appears.
+                    // A save failure is reported, and the success prompt below does not appear.
                     try
                     {
                         // ClosedXML writes only the .xlsx format and refuses an .xls name.
@@ -1320,6 +1320,8 @@ namespace ParseXML
                     }
                     catch (Exception ex)
                     {
+                        MessageBox.Show("Lỗi ghi file excel", "Lỗi", MessageBoxButtons.OK);
+                        return;
                     }
 
                     DialogResult result = MessageBox.Show("Xuất file excel thành công. Mở thư mục chứa file ? ", "Thông báo", MessageBoxButtons.OKCancel, MessageBoxIcon.Question);
