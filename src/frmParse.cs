@@ -51,9 +51,8 @@ namespace ParseXML
             if (File.Exists(txtFileName.Text))
             {
                 string fileName = txtFileName.Text.Trim();
-                // Unlike the button-enabling check, this comparison is case-sensitive on the
-                // extension.
-                if (fileName.EndsWith("xls") || fileName.EndsWith("xlsx"))
+                // Like the button-enabling check, this comparison ignores case.
+                if (fileName.ToUpper().EndsWith("XLS") || fileName.ToUpper().EndsWith("XLSX"))
                 {
                     DataTable dtTongHop = new DataTable();
                     DataTable dtCTThuoc = new DataTable();
@@ -1038,8 +1037,8 @@ namespace ParseXML
             if (File.Exists(txtFileName.Text))
             {
                 string fileName = txtFileName.Text.Trim();
-                // The same case-sensitive rule applies here for .xml.
-                if (fileName.EndsWith("xml"))
+                // The same case-insensitive rule applies here for .xml.
+                if (fileName.ToUpper().EndsWith("XML"))
                 {
                     DataTable dtTongHop = new DataTable();
                     DataTable dtCTThuoc = new DataTable();

@@ -144,15 +144,15 @@ namespace ParseXML.Tests
         }
 
         [Fact]
-        public void Excel_to_xml_refuses_a_missing_file_and_an_upper_case_extension()
+        public void Excel_to_xml_refuses_a_missing_file_and_takes_an_upper_case_extension()
         {
             var said = new List<string>();
             Assert.Null(Export("btnExportXML", Path.Combine(Exe, "KhongCo.xlsx"), said));
             string workbook = Workbook(), upper = Path.ChangeExtension(workbook, ".XLSX");
-            File.Copy(workbook, upper);
-            Assert.Null(Export("btnExportXML", upper, said));
+            File.Move(workbook, upper);
+            Assert.NotNull(Export("btnExportXML", upper, said));
 
-            Assert.Equal(new[] { "File không tồn tại trên máy tính.", "Định dạng file lỗi. Yêu cầu file excel (*.xls|*.xlsx) hoặc file xml (*.xml)." }, said);
+            Assert.Equal(new[] { "File không tồn tại trên máy tính.", Success }, said);
         }
 
         [Fact]
