@@ -151,7 +151,7 @@ namespace ParseXML
                         // The output folder is named from the current time and sits next to the
                         // executable. Two runs that produce the same name share a folder. Each
                         // file name below is then given a (n) suffix instead of overwriting.
-                        string directoryPath = string.Format("{0}/{1}", System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), DateTime.Now.ToString("MMddyyyy_MMss"));
+                        string directoryPath = string.Format("{0}/{1}", System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), DateTime.Now.ToString("MMddyyyy_mmss"));
                         string folder9324OutputPath = string.Format("{0}/9324", directoryPath);
                         if (isOutputNotTTTongHop9234)
                         {
@@ -1296,7 +1296,7 @@ namespace ParseXML
 
                     // This uses the same time-based folder naming as the XML export, with a
                     // giai_xml subfolder.
-                    var directoryPath = string.Format("{0}\\{1}", System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), DateTime.Now.ToString("MMddyyyy_MMss"));
+                    var directoryPath = string.Format("{0}\\{1}", System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), DateTime.Now.ToString("MMddyyyy_mmss"));
                     string folderCovert = string.Format("{0}\\giai_xml", directoryPath);
                     if (!System.IO.Directory.Exists(folderCovert))
                         System.IO.Directory.CreateDirectory(folderCovert);
