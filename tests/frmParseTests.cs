@@ -14,7 +14,7 @@ using Xunit;
 
 namespace ParseXML.Tests
 {
-    public class JobTests : IDisposable
+    public class frmParseTests : IDisposable
     {
         const string Success = "Xuất file thành công. Mở thư mục chứa file ? ";
         static readonly string Exe = Path.GetDirectoryName(Application.ExecutablePath);
@@ -48,7 +48,7 @@ namespace ParseXML.Tests
                 new object[] { "LK02", "Ổn định" } },
         };
 
-        public JobTests()
+        public frmParseTests()
         {
             form.Show();
         }
