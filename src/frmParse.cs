@@ -60,17 +60,11 @@ namespace ParseXML
                     DataTable dtXNghiem = new DataTable();
                     DataTable dtDienBien = new DataTable();
                     DataTable dtError = new DataTable();
-                    string sTime = string.Empty;
-                    string folderPath9324 = string.Empty; string folderBaoKiem = string.Empty; string folderTheXanh = string.Empty;
                     string str9234 = "";
-
-                    XmlWriterSettings settings = new XmlWriterSettings();
-                    settings.Indent = true;
 
                     // These are the text columns that get CDATA-wrapped when chk9234 is ticked.
                     // They are matched against the trimmed, upper-cased caption.
                     string[] TieuDeColumns = new string[7] { "HO_TEN", "DIA_CHI", "TEN_BENH", "TEN_DICH_VU", "TEN_THUOC", "HAM_LUONG", "LIEU_DUNG" };
-                    string[] NumColumns = new string[6] { "T_THUOC", "T_TONGCHI", "T_BHTT", "T_BNTT", "T_NGUONKHAC", "T_NGOAIDS" };
 
                     try
                     {
@@ -99,9 +93,6 @@ namespace ParseXML
                         MessageBox.Show("Lỗi đọc dữ liệu: ", ex.Message);
                         return;
                     }
-
-                    // sTime is always empty here.
-                    sTime = String.Format("", new object[0]);
 
                     if (dtTongHop.Rows.Count > 0)
                     {
@@ -239,7 +230,6 @@ namespace ParseXML
                             // so every row is only marked with a message.
                             if (dataRow.Table.Columns.Contains("ma_lk"))
                             {
-                                int rowHasEror = 0;
                                 // A DBNull ma_lk turns into an empty string here, so it is treated
                                 // like a blank value.
                                 if (dataRow["ma_lk"] != null && !String.IsNullOrEmpty(dataRow["ma_lk"].ToString()))
@@ -1006,9 +996,8 @@ namespace ParseXML
             System.Windows.Forms.DialogResult result = opf.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK)
             {
-                string file = opf.FileName;
                 // The TextChanged handler then enables the matching export button.
-                txtFileName.Text = file;
+                txtFileName.Text = opf.FileName;
             }
         }
         private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
@@ -1024,8 +1013,6 @@ namespace ParseXML
         /// </summary>
         private void btnExportExcel_Click(object sender, EventArgs e)
         {
-            bool isDebug = false;
-
             linkLabel1.Text = String.Empty;
 
             if (resultForm != null)
@@ -1055,7 +1042,7 @@ namespace ParseXML
                         xmlData = xmlData.Replace("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "");
                         xmlData = xmlData.Replace(" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", "");
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         xmlData = string.Empty;
                         // A read failure ends the handler before anything is written.
@@ -1317,7 +1304,7 @@ namespace ParseXML
                         // ClosedXML writes only the .xlsx format and refuses an .xls name.
                         workbook.SaveAs(filePath);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         MessageBox.Show("Lỗi ghi file excel", "Lỗi", MessageBoxButtons.OK);
                         return;
