@@ -366,8 +366,8 @@ namespace ParseXML
                                         // document.
                                         if (dtCTDVKT.Rows.Count > 0)
                                         {
-                                            var resultCTThuoc = dtCTDVKT.Select(String.Format("ma_lk = '{0}'", ma_lk.Replace("'", "''")));
-                                            if (resultCTThuoc.Length > 0)
+                                            var resultCTDVKT = dtCTDVKT.Select(String.Format("ma_lk = '{0}'", ma_lk.Replace("'", "''")));
+                                            if (resultCTDVKT.Length > 0)
                                             {
                                                 // Checkout service rows go under Bang_CTDV, with one
                                                 // CTDV per matching row.
@@ -375,14 +375,14 @@ namespace ParseXML
                                                 hoso_ThongTinchiTiet.AppendChild(XmlElementsDVKT);
                                                 XmlElementsDVKT9234 = xmlCTDV_9234.CreateElement(String.Empty, "Bang_CTDV", String.Empty);
 
-                                                for (int thuocRow = 0; thuocRow < resultCTThuoc.Length; thuocRow++)
+                                                for (int dvktRow = 0; dvktRow < resultCTDVKT.Length; dvktRow++)
                                                 {
                                                     XmlElement row_ElementName = xmlCheckout.CreateElement(String.Empty, "CTDV", String.Empty);
                                                     XmlElementsDVKT.AppendChild(row_ElementName);
                                                     XmlElement row_ElementName9234 = xmlCTDV_9234.CreateElement(String.Empty, "CTDV", String.Empty);
                                                     XmlElementsDVKT9234.AppendChild(row_ElementName9234);
 
-                                                    DataRow rowValue = resultCTThuoc[thuocRow];
+                                                    DataRow rowValue = resultCTDVKT[dvktRow];
 
                                                     for (int col = 0; col < rowValue.Table.Columns.Count; col++)
                                                     {
@@ -595,8 +595,8 @@ namespace ParseXML
                                         {
                                             if (dtCTDVKT.Rows.Count > 0)
                                             {
-                                                var resultCTThuoc = dtCTDVKT.Select(String.Format("ma_lk = '{0}'", ma_lk.Replace("'", "''")));
-                                                if (resultCTThuoc.Length > 0)
+                                                var resultCTDVKT = dtCTDVKT.Select(String.Format("ma_lk = '{0}'", ma_lk.Replace("'", "''")));
+                                                if (resultCTDVKT.Length > 0)
                                                 {
                                                     XmlElement filehoso_ = xmlTongHop.CreateElement(String.Empty, "FILEHOSO", String.Empty);
                                                     hoso_.AppendChild(filehoso_);
@@ -622,11 +622,11 @@ namespace ParseXML
                                                     XmlElement tonghop_ = xmlTongHop.CreateElement(String.Empty, "DSACH_CHI_TIET_DVKT", String.Empty);
                                                     noidungfilehoso_.AppendChild(tonghop_);
 
-                                                    for (int thuocRow = 0; thuocRow < resultCTThuoc.Length; thuocRow++)
+                                                    for (int dvktRow = 0; dvktRow < resultCTDVKT.Length; dvktRow++)
                                                     {
                                                         XmlElement CHI_TIET_DVKT = xmlTongHop.CreateElement(String.Empty, "CHI_TIET_DVKT", String.Empty);
                                                         tonghop_.AppendChild(CHI_TIET_DVKT);
-                                                        DataRow rowValue = resultCTThuoc[thuocRow];
+                                                        DataRow rowValue = resultCTDVKT[dvktRow];
 
                                                         for (int col = 0; col < rowValue.Table.Columns.Count; col++)
                                                         {
@@ -672,8 +672,8 @@ namespace ParseXML
                                             // name.
                                             if (dtXNghiem != null && dtXNghiem.Rows.Count > 0)
                                             {
-                                                var resultCTThuoc = dtXNghiem.Select(String.Format("ma_lk = '{0}'", ma_lk.Replace("'", "''")));
-                                                if (resultCTThuoc.Length > 0)
+                                                var resultXNghiem = dtXNghiem.Select(String.Format("ma_lk = '{0}'", ma_lk.Replace("'", "''")));
+                                                if (resultXNghiem.Length > 0)
                                                 {
                                                     XmlElement filehoso_ = xmlTongHop.CreateElement(String.Empty, "FILEHOSO", String.Empty);
                                                     hoso_.AppendChild(filehoso_);
@@ -700,11 +700,11 @@ namespace ParseXML
                                                     XmlElement tonghop_ = xmlTongHop.CreateElement(String.Empty, "DSACH_CHI_TIET_CLS", String.Empty);
                                                     noidungfilehoso_.AppendChild(tonghop_);
 
-                                                    for (int thuocRow = 0; thuocRow < resultCTThuoc.Length; thuocRow++)
+                                                    for (int xnghiemRow = 0; xnghiemRow < resultXNghiem.Length; xnghiemRow++)
                                                     {
                                                         XmlElement CHI_TIET_CLS = xmlTongHop.CreateElement(String.Empty, "CHI_TIET_CLS", String.Empty);
                                                         tonghop_.AppendChild(CHI_TIET_CLS);
-                                                        DataRow rowValue = resultCTThuoc[thuocRow];
+                                                        DataRow rowValue = resultXNghiem[xnghiemRow];
 
                                                         for (int col = 0; col < rowValue.Table.Columns.Count; col++)
                                                         {
@@ -747,8 +747,8 @@ namespace ParseXML
                                         {
                                             if (dtDienBien != null && dtDienBien.Rows.Count > 0)
                                             {
-                                                var resultCTThuoc = dtDienBien.Select(String.Format("ma_lk = '{0}'", ma_lk.Replace("'", "''")));
-                                                if (resultCTThuoc.Length > 0)
+                                                var resultDienBien = dtDienBien.Select(String.Format("ma_lk = '{0}'", ma_lk.Replace("'", "''")));
+                                                if (resultDienBien.Length > 0)
                                                 {
                                                     XmlElement filehoso_ = xmlTongHop.CreateElement(String.Empty, "FILEHOSO", String.Empty);
                                                     hoso_.AppendChild(filehoso_);
@@ -776,11 +776,11 @@ namespace ParseXML
                                                     XmlElement tonghop_ = xmlTongHop.CreateElement(String.Empty, "DSACH_CHI_TIET_DIEN_BIEN_BENH", String.Empty);
                                                     noidungfilehoso_.AppendChild(tonghop_);
 
-                                                    for (int thuocRow = 0; thuocRow < resultCTThuoc.Length; thuocRow++)
+                                                    for (int dienBienRow = 0; dienBienRow < resultDienBien.Length; dienBienRow++)
                                                     {
                                                         XmlElement CHI_TIET_DIEN_BIEN_BENH = xmlTongHop.CreateElement(String.Empty, "CHI_TIET_DIEN_BIEN_BENH", String.Empty);
                                                         tonghop_.AppendChild(CHI_TIET_DIEN_BIEN_BENH);
-                                                        DataRow rowValue = resultCTThuoc[thuocRow];
+                                                        DataRow rowValue = resultDienBien[dienBienRow];
 
                                                         for (int col = 0; col < rowValue.Table.Columns.Count; col++)
                                                         {
@@ -1167,8 +1167,8 @@ namespace ParseXML
                                                         string Data = NoiDungTH.InnerXml;
                                                         if (chkDecode.Checked)
                                                             Data = Base64Decode(NoiDungTH.InnerXml);
-                                                        XmlDocument ctthuocXML = GetXmlNodeFromString("<NOIDUNGFILE>" + Data + "</NOIDUNGFILE>");
-                                                        XmlNodeList noiDungTHList = ctthuocXML.SelectNodes("/NOIDUNGFILE/DSACH_CHI_TIET_DVKT/CHI_TIET_DVKT");
+                                                        XmlDocument ctDVKTXML = GetXmlNodeFromString("<NOIDUNGFILE>" + Data + "</NOIDUNGFILE>");
+                                                        XmlNodeList noiDungTHList = ctDVKTXML.SelectNodes("/NOIDUNGFILE/DSACH_CHI_TIET_DVKT/CHI_TIET_DVKT");
                                                         foreach (XmlNode noiDungTHl in noiDungTHList)
                                                         {
                                                             if (dtCTDVKT.Columns.Count == 0)
@@ -1199,11 +1199,11 @@ namespace ParseXML
                                                         string Data = NoiDungTH.InnerXml;
                                                         if (chkDecode.Checked)
                                                             Data = Base64Decode(NoiDungTH.InnerXml);
-                                                        XmlDocument ctthuocXML = GetXmlNodeFromString("<NOIDUNGFILE>" + Data + "</NOIDUNGFILE>");
+                                                        XmlDocument xNghiemXML = GetXmlNodeFromString("<NOIDUNGFILE>" + Data + "</NOIDUNGFILE>");
                                                         // The XNGHIEM rows are expected under
                                                         // DSACH_CHI_TIET_CLS, the name the exporter writes
                                                         // for XML4.
-                                                        XmlNodeList noiDungTHList = ctthuocXML.SelectNodes("/NOIDUNGFILE/DSACH_CHI_TIET_CLS/CHI_TIET_CLS");
+                                                        XmlNodeList noiDungTHList = xNghiemXML.SelectNodes("/NOIDUNGFILE/DSACH_CHI_TIET_CLS/CHI_TIET_CLS");
                                                         foreach (XmlNode noiDungTHl in noiDungTHList)
                                                         {
                                                             if (dtXNghiem.Columns.Count == 0)
@@ -1234,10 +1234,10 @@ namespace ParseXML
                                                         string Data = NoiDungTH.InnerXml;
                                                         if (chkDecode.Checked)
                                                             Data = Base64Decode(NoiDungTH.InnerXml);
-                                                        XmlDocument ctthuocXML = GetXmlNodeFromString("<NOIDUNGFILE>" + Data + "</NOIDUNGFILE>");
+                                                        XmlDocument dienBienXML = GetXmlNodeFromString("<NOIDUNGFILE>" + Data + "</NOIDUNGFILE>");
                                                         // The DIENBIEN rows are expected under
                                                         // DSACH_CHI_TIET_DIEN_BIEN_BENH, matching XML5.
-                                                        XmlNodeList noiDungTHList = ctthuocXML.SelectNodes("/NOIDUNGFILE/DSACH_CHI_TIET_DIEN_BIEN_BENH/CHI_TIET_DIEN_BIEN_BENH");
+                                                        XmlNodeList noiDungTHList = dienBienXML.SelectNodes("/NOIDUNGFILE/DSACH_CHI_TIET_DIEN_BIEN_BENH/CHI_TIET_DIEN_BIEN_BENH");
                                                         foreach (XmlNode noiDungTHl in noiDungTHList)
                                                         {
                                                             if (dtDienBien.Columns.Count == 0)
