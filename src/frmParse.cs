@@ -99,7 +99,7 @@ namespace ParseXML
                         XmlDocument xmlTongHop = new XmlDocument();
                         XmlDocument xmlTongHop_9234 = new XmlDocument();
                         XmlDocument xmlCheckout = new XmlDocument();
-                        XmlDocument xmlCTThuoc = new XmlDocument();
+                        XmlDocument xmlCTTongHop_9234 = new XmlDocument();
                         XmlDocument xmlCTThuoc_9234 = new XmlDocument();
                         XmlDocument xmlCTDV_9234 = new XmlDocument();
                         XmlDeclaration xmldecl1 = xmlTongHop.CreateXmlDeclaration("1.0", "UTF-8", null);
@@ -115,11 +115,11 @@ namespace ParseXML
                         xmldecl1 = xmlCheckout.CreateXmlDeclaration("1.0", "UTF-8", null);
                         xmlCheckout.InsertBefore(xmldecl1, root);
 
-                        XmlDeclaration xmldecl2 = xmlCTThuoc.CreateXmlDeclaration("1.0", "UTF-8", null);
-                        xmlCTThuoc.InsertBefore(xmldecl2, root);
+                        XmlDeclaration xmldecl2 = xmlCTTongHop_9234.CreateXmlDeclaration("1.0", "UTF-8", null);
+                        xmlCTTongHop_9234.InsertBefore(xmldecl2, root);
                         xmldecl2 = xmlCTThuoc_9234.CreateXmlDeclaration("1.0", "UTF-8", null);
-                        XmlElement root_2 = xmlCTThuoc.CreateElement(string.Empty, "THONGTINCHITIET", string.Empty);
-                        xmlCTThuoc.AppendChild(root_2);
+                        XmlElement root_2 = xmlCTTongHop_9234.CreateElement(string.Empty, "THONGTINCHITIET", string.Empty);
+                        xmlCTTongHop_9234.AppendChild(root_2);
                         xmlCTThuoc_9234.InsertBefore(xmldecl2, root);
 
                         XmlDeclaration xmldecl3 = xmlCTDV_9234.CreateXmlDeclaration("1.0", "UTF-8", null);
@@ -261,10 +261,10 @@ namespace ParseXML
 
                                         XmlElements = xmlCheckout.CreateElement(String.Empty, "TONGHOP", String.Empty);
                                         hoso_ThongTinchiTiet.AppendChild(XmlElements);
-                                        // The plain copy of the summary is built in xmlCTThuoc. It
+                                        // The plain copy of the summary is built in xmlCTTongHop_9234. It
                                         // is attached to root_2 only after the record is finished,
                                         // and only when 9324 output is wanted.
-                                        XmlElements9234 = xmlCTThuoc.CreateElement(String.Empty, "TONGHOP", String.Empty);
+                                        XmlElements9234 = xmlCTTongHop_9234.CreateElement(String.Empty, "TONGHOP", String.Empty);
 
                                         for (int col = 0; col < dataRow.Table.Columns.Count; col++)
                                         {
@@ -281,7 +281,7 @@ namespace ParseXML
                                                 // " becomes "ma_lk". A caption that is still not a
                                                 // valid XML name makes CreateElement throw.
                                                 XmlElement tongHop_ElementName = xmlCheckout.CreateElement(String.Empty, columnName.Trim().Replace(" ", "_"), String.Empty);
-                                                XmlElement tongHop_ElementName9234 = xmlCTThuoc.CreateElement(String.Empty, columnName.Trim().Replace(" ", "_"), String.Empty);
+                                                XmlElement tongHop_ElementName9234 = xmlCTTongHop_9234.CreateElement(String.Empty, columnName.Trim().Replace(" ", "_"), String.Empty);
                                                 // Empty and DBNull cells still get an element, but
                                                 // with no text. In checkout and 9324 output that
                                                 // gives an empty tag such as <TEN_BENH />.
@@ -296,7 +296,7 @@ namespace ParseXML
                                                     tongHop_ElementName.AppendChild(tongHop_ElementValue);
                                                     // The 9234 copy always takes the raw cell value,
                                                     // with no CDATA wrapping.
-                                                    XmlText tongHop_ElementValue9234 = xmlCTThuoc.CreateTextNode(dataRow[columnName].ToString());
+                                                    XmlText tongHop_ElementValue9234 = xmlCTTongHop_9234.CreateTextNode(dataRow[columnName].ToString());
                                                     tongHop_ElementName9234.AppendChild(tongHop_ElementValue9234);
                                                 }
                                                 XmlElements.AppendChild(tongHop_ElementName);
@@ -919,8 +919,8 @@ namespace ParseXML
                                 // root_2 is already the document element. AppendChild of an
                                 // existing child only moves it, so the document still has one
                                 // root. The same holds for root_3 and root_4.
-                                xmlCTThuoc.AppendChild(root_2);
-                                xmlCTThuoc.Save(filePath);
+                                xmlCTTongHop_9234.AppendChild(root_2);
+                                xmlCTTongHop_9234.Save(filePath);
 
                                 number_hoSo1 = 1;
                                 filePath = String.Format("{0}/Filethuoc_9234_{1}.xml", folder9324OutputPath, MACSKCB_T);
